@@ -1,0 +1,25 @@
+namespace MicroarrayIntersection
+{
+    /// <summary>
+    /// One probe after filtering; IsUnique is true when its gene-symbol cell held exactly one
+    /// symbol, so a probe mapped to several genes is shared by each of their lists.
+    /// </summary>
+    class Probe
+    {
+        public string ProbeID;
+        public string Direction; // Up, Down, Nt
+        public double PValue;   
+        public bool IsUnique;
+        
+        public Probe(string ProbeID,
+            string Direction,
+            double PValue,            
+            bool IsUnique)
+        {
+            this.ProbeID = ProbeID;
+            this.Direction = Direction;
+            this.PValue = PValue;            
+            this.IsUnique = IsUnique;                       
+        }
+    }
+}
