@@ -3,31 +3,18 @@ using System.Collections.Generic;
 
 namespace MicroarrayIntersection
 {
-    class GSE
+    partial class GSE
     {
         public string Line;
         public string[] Values;
         public IList<string> Headers;
-
-        public string SeriesMatrixFile;
-        public string AnnotationFile;        
-        public string GSENumber;
-        public List<string> ExperimentalGroup;
-        public List<string> ControlGroup;        
-        public string Tail;
-        public string Type;
-        public string Direction;
-        public double Threshold;                
-        public int NumOfProbes;
-        public Dictionary<string, string>  AnnoDict;
-        public Dictionary<string, int> SubDict;
 
         /// <summary>
         /// Reads a per-study parameter file from the working directory; its name without extension
         /// becomes GSENumber and the output sheet name. Lines 2 to 6 hold the file names,
         /// experimental subjects, control subjects, tail, direction and threshold, and test type.
         /// </summary>
-        public GSE(string FileName)
+        private void ReadTextFile(string FileName)
         {
             try
             {

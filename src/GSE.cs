@@ -9,7 +9,7 @@ namespace MicroarrayIntersection
 	/// Settings for one study, read from the first sheet of a spreadsheet in the current directory.
 	/// The constructor throws if the file is missing or either sample group is invalid.
 	/// </summary>
-	class GSE
+	partial class GSE
 	{
 		/*** Fields ***/
 
@@ -40,94 +40,100 @@ namespace MicroarrayIntersection
 			// Change culture to prevent exceptions when reading floats or numbers using . instead of , as decimal point
 			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 
-			// Define variables
-            MSExcel.Application App = new MSExcel.ApplicationClass();
-            MSExcel.Workbook Workbook = App.Workbooks.Open(System.IO.Directory.GetCurrentDirectory() + "\\" + Filename, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
-			MSExcel.Worksheet Sheet = (MSExcel.Worksheet)Workbook.Worksheets[1];
-						
-			/*** Read super-level settings ***/
-
-			// GSE number
-			if (Filename.ToLower().EndsWith(".xls"))
+			if (Filename.ToLower().EndsWith(".txt"))
 			{
-				GSENumber = Filename.Substring(0, Filename.Length - 4);
+				ReadTextFile(Filename);
 			}
-
 			else
 			{
-				GSENumber = Filename;
-			}
+				// Define variables
+				MSExcel.Application App = new MSExcel.ApplicationClass();
+				MSExcel.Workbook Workbook = App.Workbooks.Open(System.IO.Directory.GetCurrentDirectory() + "\\" + Filename, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+				MSExcel.Worksheet Sheet = (MSExcel.Worksheet)Workbook.Worksheets[1];
+						
+				/*** Read super-level settings ***/
 
-			// Series matrix file
-			SeriesMatrixFile = Convert.ToString(((MSExcel.Range)Sheet.Cells[3, 2]).Text);
+				// GSE number
+				if (Filename.ToLower().EndsWith(".xls"))
+				{
+					GSENumber = Filename.Substring(0, Filename.Length - 4);
+				}
 
-			// Annotation file
-			AnnotationFile = Convert.ToString(((MSExcel.Range)Sheet.Cells[4, 2]).Text); 
+				else
+				{
+					GSENumber = Filename;
+				}
 
-			// Pointing data or range
-			Tail = Convert.ToString(((MSExcel.Range)Sheet.Cells[5, 2]).Text);
+				// Series matrix file
+				SeriesMatrixFile = Convert.ToString(((MSExcel.Range)Sheet.Cells[3, 2]).Text);
+
+				// Annotation file
+				AnnotationFile = Convert.ToString(((MSExcel.Range)Sheet.Cells[4, 2]).Text); 
+
+				// Pointing data or range
+				Tail = Convert.ToString(((MSExcel.Range)Sheet.Cells[5, 2]).Text);
 			
-			// Reading type
-			Type = Convert.ToString(((MSExcel.Range)Sheet.Cells[6, 2]).Text);
+				// Reading type
+				Type = Convert.ToString(((MSExcel.Range)Sheet.Cells[6, 2]).Text);
 
-			// Regulation direction
-			Direction = Convert.ToString(((MSExcel.Range)Sheet.Cells[7, 2]).Text);
+				// Regulation direction
+				Direction = Convert.ToString(((MSExcel.Range)Sheet.Cells[7, 2]).Text);
 
-			// P-Value threshold
-			Threshold = Convert.ToDouble(Convert.ToString(((MSExcel.Range)Sheet.Cells[8, 2]).Text));
+				// P-Value threshold
+				Threshold = Convert.ToDouble(Convert.ToString(((MSExcel.Range)Sheet.Cells[8, 2]).Text));
 
-			/*** Add experiment and control groups ***/
+				/*** Add experiment and control groups ***/
 
-			NumOfProbes = 0;
+				NumOfProbes = 0;
 
-			// Expermental subjects
-			ExperimentalGroup = new List<string>();
+				// Expermental subjects
+				ExperimentalGroup = new List<string>();
 
-			int I = 0;
-			string Sample;
+				int I = 0;
+				string Sample;
 
-			while (true)
-			{
-				// Read sample, break if empty, otherwise add to list
-				Sample = Convert.ToString(((MSExcel.Range)Sheet.Cells[13 + I, 1]).Text);
-
-				if (Sample == "")
+				while (true)
 				{
-					break;
+					// Read sample, break if empty, otherwise add to list
+					Sample = Convert.ToString(((MSExcel.Range)Sheet.Cells[13 + I, 1]).Text);
+
+					if (Sample == "")
+					{
+						break;
+					}
+
+					ExperimentalGroup.Add(Sample.Trim());
+					I++;
 				}
 
-				ExperimentalGroup.Add(Sample.Trim());
-				I++;
-			}
+				// Control subjects
+				ControlGroup = new List<string>();
+				int J = 0;
 
-			// Control subjects
-			ControlGroup = new List<string>();
-			int J = 0;
-
-			while (true)
-			{
-				// Read sample, break if empty, otherwise add to list
-				Sample = Convert.ToString(((MSExcel.Range)Sheet.Cells[13 + J, 3]).Text);
-
-				if (Sample == "")
+				while (true)
 				{
-					break;
+					// Read sample, break if empty, otherwise add to list
+					Sample = Convert.ToString(((MSExcel.Range)Sheet.Cells[13 + J, 3]).Text);
+
+					if (Sample == "")
+					{
+						break;
+					}
+
+					ControlGroup.Add(Sample.Trim());
+					J++;
 				}
 
-				ControlGroup.Add(Sample.Trim());
-				J++;
+				// Close file
+				Workbook.Close(true, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+				App.Quit();
+
+				// Clean-up
+				if (System.Runtime.InteropServices.Marshal.IsComObject(Sheet)) System.Runtime.InteropServices.Marshal.ReleaseComObject(Sheet);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(Workbook)) System.Runtime.InteropServices.Marshal.ReleaseComObject(Workbook);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(App)) System.Runtime.InteropServices.Marshal.ReleaseComObject(App);
+				GC.Collect();
 			}
-
-			// Close file
-			Workbook.Close(true, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
-			App.Quit();
-
-			// Clean-up
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(Sheet);
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(Workbook);
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(App);
-			GC.Collect();
-
 
 			/*** Check for equal sized subject lists within GSE object ***/
 			if (Type == "Paired" && ExperimentalGroup.Count != ControlGroup.Count)

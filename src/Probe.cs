@@ -2,12 +2,14 @@ namespace MicroarrayIntersection
 {
 	/// <summary>
 	/// Result for one probe: its identifier, regulation direction, p-value and uniqueness flag.
+	/// IsUnique is true when its gene-symbol cell held exactly one symbol, so a probe mapped to
+	/// several genes is shared by each of their lists.
 	/// </summary>
 	class Probe
 	{
 		/*** Fields ***/
 		public string ProbeID;
-		public string Direction;
+		public string Direction; // Up, Down, Nt
 		public double PValue;
 		public bool IsUnique;
 

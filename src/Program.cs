@@ -765,11 +765,11 @@ namespace MicroarrayIntersection
                 }
                 MyBook.Close(true, Type.Missing, Type.Missing);
                 MyApp.Quit();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet1);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet2);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet3);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MyBook);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MyApp);                
+                if (System.Runtime.InteropServices.Marshal.IsComObject(MySheet1)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet1);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(MySheet2)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet2);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(MySheet3)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet3);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(MyBook)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MyBook);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(MyApp)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MyApp);                
                 System.GC.Collect();
             }
 
