@@ -43,28 +43,47 @@ namespace MicroarrayIntersection.Tests
             System.IO.File.WriteAllText(Path.Combine(Folder, Name), Text);
         }
 
-        /// <summary>A parameter workbook (.xls) for Welch's two-tailed test of Up at 0.05.</summary>
-        public void WriteParameters(string Name, string Matrix, string Experimental = "S1 S2 S3")
+        /// <summary>
+        /// Parameters for a two-tailed test of Up: a workbook (.xls), or GSE.2.cs's text format
+        /// for a name ending in .txt.
+        /// </summary>
+        public void WriteParameters(string Name, string Matrix, string Experimental = "S1 S2 S3", string Control = "C1 C2 C3",
+            string Type = "2 Series with unequal standard deviation", string Threshold = "0.05")
         {
+            if (Name.EndsWith(".txt"))
+            {
+                Write(Name, "Title\tStudy\nFiles\t" + Matrix + "\tGPL1.annot\nExperimental\t" + Experimental.Replace(' ', '\t')
+                    + "\nControl\t" + Control.Replace(' ', '\t') + "\nTest\tTwo-tailed distribution\tUp\t" + Threshold + "\nType\t" + Type + "\n");
+                return;
+            }
             IWorkbook Book = new HSSFWorkbook();
             ISheet Sheet = Book.CreateSheet("Parameters");
-            string[] Settings = { Matrix, "GPL1.annot", "Two-tailed distribution", "2 Series with unequal standard deviation", "Up" };
+            string[] Settings = { Matrix, "GPL1.annot", "Two-tailed distribution", Type, "Up" };
             for (int i = 0; i < Settings.Length; i++)
             {
                 Sheet.CreateRow(2 + i).CreateCell(1).SetCellValue(Settings[i]);
             }
-            Sheet.CreateRow(7).CreateCell(1).SetCellValue(0.05);
-            string[] Subjects = Experimental.Split(' ');
-            for (int i = 0; i < Subjects.Length; i++)
+            Sheet.CreateRow(7).CreateCell(1).SetCellValue(double.Parse(Threshold, System.Globalization.CultureInfo.InvariantCulture));
+            string[][] Groups = { Experimental.Split(' '), Control.Split(' ') };
+            for (int g = 0; g < 2; g++)
             {
-                IRow Row = Sheet.CreateRow(12 + i);
-                Row.CreateCell(0).SetCellValue(Subjects[i]);
-                Row.CreateCell(2).SetCellValue("C" + (i + 1));
+                for (int i = 0; i < Groups[g].Length; i++)
+                {
+                    (Sheet.GetRow(12 + i) ?? Sheet.CreateRow(12 + i)).CreateCell(2 * g).SetCellValue(Groups[g][i]);
+                }
             }
             using (Stream S = System.IO.File.Create(Path.Combine(Folder, Name)))
             {
                 Book.Write(S);
             }
+        }
+
+        /// <summary>Writes both studies' parameter files, GSE1 and GSE2 with the extension given, and runs on them.</summary>
+        public string RunBoth(string Extension, params string[] KeyColumn)
+        {
+            WriteParameters("GSE1" + Extension, "GSE1_series_matrix.txt");
+            WriteParameters("GSE2" + Extension, "GSE2_series_matrix.txt");
+            return Run(new[] { "GSE1" + Extension, "GSE2" + Extension }.Concat(KeyColumn).ToArray());
         }
 
         /// <summary>Runs cu-dream.exe in the folder and returns what it printed.</summary>
