@@ -56,12 +56,13 @@ namespace Microsoft.Office.Interop.Excel
                     {
                         return ErrorEval.DIV_ZERO;
                     }
-                    double VX = X.Variance() / X.Count, VY = Y.Variance() / Y.Count;
+                    double VarianceX = X.Variance(), VarianceY = Y.Variance();
+                    double VX = VarianceX / X.Count, VY = VarianceY / Y.Count;
                     double SquaredError;
                     if (Type == 2)
                     {
                         DegreesOfFreedom = X.Count + Y.Count - 2;
-                        double Pooled = ((X.Count - 1) * X.Variance() + (Y.Count - 1) * Y.Variance()) / DegreesOfFreedom;
+                        double Pooled = ((X.Count - 1) * VarianceX + (Y.Count - 1) * VarianceY) / DegreesOfFreedom;
                         SquaredError = Pooled * (1.0 / X.Count + 1.0 / Y.Count);
                     }
                     else
