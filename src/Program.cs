@@ -132,7 +132,7 @@ namespace MicroarrayIntersection
             StreamReader SR = new StreamReader(Directory.GetCurrentDirectory()
                 + @"\" + G.SeriesMatrixFile);
             string Line;
-            while ((Line = SR.ReadLine()) != "!series_matrix_table_begin") ;
+            while ((Line = SR.ReadLine()) != null && Line != "!series_matrix_table_begin") ;
             Line = SR.ReadLine();
             string[] Values = Line.Split('\t');
             // The first table row lists subject names, and each name's index is its column in
@@ -156,6 +156,7 @@ namespace MicroarrayIntersection
                 if (!G.SubDict.ContainsKey(G.ExperimentalGroup[i]))
                 {
                     Console.WriteLine("Error: experimental subject >" + G.ExperimentalGroup[i] + "< is not found.");
+                    SR.Close();
                     throw new Exception();
                 }
                 W.Cells[2, 7+i] = G.ExperimentalGroup[i];
@@ -165,6 +166,7 @@ namespace MicroarrayIntersection
                 if (!G.SubDict.ContainsKey(G.ControlGroup[i]))
                 {
                     Console.WriteLine("Error: control subject >" + G.ControlGroup[i] + "< is not found.");
+                    SR.Close();
                     throw new Exception();
                 }
                 W.Cells[2, 7 + G.ExperimentalGroup.Count + i] = G.ControlGroup[i];
@@ -763,7 +765,7 @@ namespace MicroarrayIntersection
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing, Excel.XlSaveAsAccessMode.xlExclusive,
                         Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 }
-                MyBook.Close(true, Type.Missing, Type.Missing);
+                MyBook.Close(false, Type.Missing, Type.Missing);
                 MyApp.Quit();
                 if (System.Runtime.InteropServices.Marshal.IsComObject(MySheet1)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet1);
                 if (System.Runtime.InteropServices.Marshal.IsComObject(MySheet2)) System.Runtime.InteropServices.Marshal.ReleaseComObject(MySheet2);
