@@ -7,7 +7,7 @@ namespace MicroarrayIntersection
 {
 	/// <summary>
 	/// Settings for one study, read from the first sheet of a spreadsheet in the current directory,
-	/// or from a .txt parameter file (GSE.2.cs).
+	/// or from a .txt parameter file (GSE.TextFile.cs).
 	/// The constructor throws if the file is missing or either sample group is invalid.
 	/// </summary>
 	partial class GSE

@@ -44,7 +44,7 @@ namespace MicroarrayIntersection.Tests
         }
 
         /// <summary>
-        /// Parameters for a two-tailed test of Up: a workbook (.xls), or GSE.2.cs's text format
+        /// Parameters for a two-tailed test of Up: a workbook (.xls), or GSE.TextFile.cs's text format
         /// for a name ending in .txt.
         /// </summary>
         public void WriteParameters(string Name, string Matrix, string Experimental = "S1 S2 S3", string Control = "C1 C2 C3",
