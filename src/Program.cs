@@ -338,8 +338,7 @@ namespace MicroarrayIntersection
         /// <summary>
         /// Reads back the computed sheet and groups usable probes by gene. A probe counts only when
         /// it has a gene and numeric means and p-value. Excel error cells come back as the number
-        /// checked against here and are treated as missing. Despite its name, dMean holds the
-        /// p-value.
+        /// checked against here and are treated as missing.
         /// </summary>
         public static void ScanProbe(GSE G, Excel.Worksheet W, Dictionary<string, List<Probe>> D)
         {            
@@ -362,7 +361,7 @@ namespace MicroarrayIntersection
                 string PValue = L[1, 6] == null ? "" : L[1, 6].ToString();
                 double dMean1 = double.NaN;
                 double dMean2 = double.NaN;
-                double dMean = double.NaN;
+                double dPValue = double.NaN;
                 if (Mean1 != "" && Mean1 != "-2146826281")
                 {
                     try
@@ -402,14 +401,14 @@ namespace MicroarrayIntersection
                 {
                     try
                     {
-                        dMean = Convert.ToDouble(PValue);
+                        dPValue = Convert.ToDouble(PValue);
                     }
                     catch
                     {
-                        dMean = double.NaN;
+                        dPValue = double.NaN;
                     }
                 }
-                if (Gene != "" && !double.IsNaN(dMean1) && !double.IsNaN(dMean2) && !double.IsNaN(dMean))
+                if (Gene != "" && !double.IsNaN(dMean1) && !double.IsNaN(dMean2) && !double.IsNaN(dPValue))
                 {
                     // Direction is Up when Mean1 exceeds Mean2, Down when it is lower, and "Nt"
                     // when they are equal.
@@ -430,7 +429,7 @@ namespace MicroarrayIntersection
                     {
                         GL[j] = GL[j].Trim();
                     }
-                    Probe P = new Probe(Probe, Direction, dMean, GL.Length == 1);
+                    Probe P = new Probe(Probe, Direction, dPValue, GL.Length == 1);
                     foreach (string GI in GL)
                     {
                         if (!Gene2ProbeList.ContainsKey(GI))
