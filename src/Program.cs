@@ -563,14 +563,10 @@ namespace MicroarrayIntersection
                     D.Add(KVP.Key, null);
                 }
             }
-            double FrequencyAB = L[0, 0];
-            double P1NotAndP2 = L[0, 1];
-            double NotP1AndP2 = L[1, 0];
-            double NotP1AndNotP2 = L[1, 1];
-            W.Cells[4, 3] = FrequencyAB;
-            W.Cells[4, 4] = P1NotAndP2;
-            W.Cells[5, 3] = NotP1AndP2;
-            W.Cells[5, 4] = NotP1AndNotP2;
+            W.Cells[4, 3] = L[0, 0];
+            W.Cells[4, 4] = L[0, 1];
+            W.Cells[5, 3] = L[1, 0];
+            W.Cells[5, 4] = L[1, 1];
             W.get_Range("C6", "D6").FormulaR1C1 = "=R[-2]C+R[-1]C";
             W.get_Range("E4", "E5").FormulaR1C1 = "=RC[-2]+RC[-1]";
             W.get_Range("E6", "E6").Formula = "=E4+E5";
