@@ -305,7 +305,7 @@ namespace MicroarrayIntersection
             W.get_Range("C1", Utils.ColumnLetter(6 + G.ExperimentalGroup.Count + G.ControlGroup.Count) + "1").EntireColumn.AutoFit();
             W.get_Range("A1", "B1").ColumnWidth =  20;
             W.get_Range("A1", "A2").EntireRow.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
-            W.get_Range("A1", "A2").EntireRow.VerticalAlignment = Excel.XlHAlign.xlHAlignCenter;
+            W.get_Range("A1", "A2").EntireRow.VerticalAlignment = Excel.XlVAlign.xlVAlignCenter;
             W.get_Range("A1", Utils.ColumnLetter(6 + G.ExperimentalGroup.Count + G.ControlGroup.Count) + (2 + G.NumOfProbes)).Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
             W.get_Range("A1", Utils.ColumnLetter(6 + G.ExperimentalGroup.Count + G.ControlGroup.Count) + (2 + G.NumOfProbes)).Borders.Weight = (int)Excel.XlBorderWeight.xlThin;
             W.Name = G.GSENumber;
