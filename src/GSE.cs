@@ -71,10 +71,10 @@ namespace MicroarrayIntersection
 				// Annotation file
 				AnnotationFile = Convert.ToString(((MSExcel.Range)Sheet.Cells[4, 2]).Text); 
 
-				// Pointing data or range
+				// T-test tail
 				Tail = Convert.ToString(((MSExcel.Range)Sheet.Cells[5, 2]).Text);
 			
-				// Reading type
+				// T-test type
 				Type = Convert.ToString(((MSExcel.Range)Sheet.Cells[6, 2]).Text);
 
 				// Regulation direction
